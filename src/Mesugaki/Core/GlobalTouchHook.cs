@@ -32,7 +32,7 @@ namespace Mesugaki.Core
         /// 인트로 애니메이션 중일 때 입력을 차단하기 위한 상태 추적.
         /// 루트 Control의 InstanceId를 키로 사용.
         /// </summary>
-        private static readonly HashSet<ulong> _blockedRootIds = new HashSet<ulong>();
+        private static readonly Dictionary<ulong, int> _blockedRootIds = new Dictionary<ulong, int>();
 
         private static void OnNodeAdded(Node node)
         {
@@ -90,9 +90,8 @@ namespace Mesugaki.Core
             {
                 Godot.GD.Print("[Mesugaki Mod] Intro 애니메이션 재생 명령 하달! (입력 차단 시작)");
                 ulong rootId = rootNode.GetInstanceId();
-                // Adding the same id again while blocked leaves one entry, and the earlier timer
-                // can unblock it before the newer intro ends.
-                _blockedRootIds.Add(rootId);
+                // Counted per intro, so the root stays blocked until the timer of its last intro ends.
+                _blockedRootIds[rootId] = _blockedRootIds.GetValueOrDefault(rootId) + 1;
                 
                 animState.SetAnimation("Intro", false);
                 animState.AddAnimation("Idle", 0.0f, true);
@@ -107,6 +106,7 @@ namespace Mesugaki.Core
                     var timer = tree.CreateTimer(blockDuration);
                     timer.Connect(Timer.SignalName.Timeout, Callable.From(() =>
                     {
+                        if (--_blockedRootIds[rootId] > 0) return;
                         _blockedRootIds.Remove(rootId);
                         Godot.GD.Print("[Mesugaki Mod] Intro 종료 딜레이 완료 — 입력 허용!");
                     }));
@@ -128,7 +128,7 @@ namespace Mesugaki.Core
                     if (parentRoot == null) return;
 
                     // Intro 애니메이션 재생 중이면 모든 터치 입력 차단
-                    if (_blockedRootIds.Contains(parentRoot.GetInstanceId()))
+                    if (_blockedRootIds.ContainsKey(parentRoot.GetInstanceId()))
                     {
                         Godot.GD.Print("[Mesugaki Mod] Intro 재생 중 — 터치 입력 차단됨.");
                         return;
