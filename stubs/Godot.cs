@@ -69,11 +69,8 @@ public class GodotObject
 
     public void Connect(StringName signal, Callable callable)
     {
-        if (!_connections.TryGetValue(signal, out var callables))
-        {
-            _connections[signal] = callables = new List<Callable>();
-        }
-        callables.Add(callable);
+        _connections.TryAdd(signal, new List<Callable>());
+        _connections[signal].Add(callable);
     }
 
     public void EmitSignal(StringName signal)
@@ -166,9 +163,9 @@ public class Node : GodotObject
     public bool HasNode(NodePath path) => GetNodeOrNull(path) != null;
 }
 
-public class Timer : Node
+public static class Timer
 {
-    public new static class SignalName
+    public static class SignalName
     {
         public static readonly StringName Timeout = "timeout";
     }
@@ -246,26 +243,18 @@ public class Viewport : Node
     /// </summary>
     public void PushInput(InputEvent @event)
     {
-        if (@event is InputEventMouse mouse)
-        {
-            MousePosition = mouse.Position;
-        }
+        var mouse = @event as InputEventMouse;
+        if (mouse != null) MousePosition = mouse.Position;
         foreach (var node in Subtree().ToList())
         {
             node._Input(@event);
         }
-        if (@event is InputEventMouse)
-        {
-            var over = Subtree().OfType<Control>()
-                .LastOrDefault(control => control.IsVisibleInTree() && control.GetGlobalRect().HasPoint(MousePosition));
-            var left = _hovered;
-            _hovered = over;
-            if (left != over)
-            {
-                left?.OnMouseExited();
-            }
-            over?.OnGuiInput(@event);
-        }
+        if (mouse == null) return;
+        var over = Subtree().OfType<Control>()
+            .LastOrDefault(control => control.IsVisibleInTree() && control.GetGlobalRect().HasPoint(MousePosition));
+        if (_hovered != over) _hovered?.OnMouseExited();
+        _hovered = over;
+        over?.OnGuiInput(@event);
     }
 }
 
