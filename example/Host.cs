@@ -1,6 +1,5 @@
-// The host game's part, which neither the game nor the engine can do here: the engine's call of the
-// mod assembly's entry point, the mod loader's start of the mod, and the scenes, built in code as
-// their scene files would hold them.
+// Stands in for the host game: the engine's call of the entry point, the mod loader's start of the
+// mod, and the scenes, built in code as their scene files would hold them.
 using System;
 using System.Reflection;
 using Godot;

@@ -1,5 +1,5 @@
-// Starts the engine stand-in, the mod's entry point and the mod as the host does, adds the scenes,
-// then reads mouse input and time from standard input and prints what both sprites play.
+// Starts the engine stand-in and the mod as the host does, adds the scenes, then reads mouse input
+// and time from standard input and prints what both sprites play.
 using System;
 using Godot;
 using Godot.Bridge;
