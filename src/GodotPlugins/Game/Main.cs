@@ -18,9 +18,9 @@ namespace GodotPlugins.Game
                 // The resolver must be set on the core API assembly before NativeFuncs.Initialize,
                 // so its imports resolve against the Godot library handle.
                 DllImportResolver dllImportResolver = new GodotDllImportResolver(godotDllHandle).OnResolveDllImport;
-                var coreApiAssembly = typeof(global::Godot.GodotObject).Assembly;
+                var coreApiAssembly = typeof(GodotObject).Assembly;
 
-                System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(coreApiAssembly, dllImportResolver);
+                NativeLibrary.SetDllImportResolver(coreApiAssembly, dllImportResolver);
                 NativeFuncs.Initialize(unmanagedCallbacks, unmanagedCallbacksSize);
                 ManagedCallbacks.Create(outManagedCallbacks);
                 // Registers the script classes of this assembly so Godot can bind ScriptPath types
