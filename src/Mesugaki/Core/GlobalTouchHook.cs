@@ -50,7 +50,7 @@ namespace Mesugaki.Core
             }
             else if (node is Control root && root.HasNode("SpineSprite") && root.HasNode("Touch_Box_01"))
             {
-                Godot.GD.Print("[Mesugaki Mod] 리젠트 배경이 화면에 나타난 것을 감지했습니다!");
+                GD.Print("[Mesugaki Mod] 리젠트 배경이 화면에 나타난 것을 감지했습니다!");
                 // NodeAdded fires before the node is ready, so the intro waits for the Ready
                 // signal.
                 node.Connect(
@@ -88,7 +88,7 @@ namespace Mesugaki.Core
             var animState = megaSprite.GetAnimationState();
             if (animState != null)
             {
-                Godot.GD.Print("[Mesugaki Mod] Intro 애니메이션 재생 명령 하달! (입력 차단 시작)");
+                GD.Print("[Mesugaki Mod] Intro 애니메이션 재생 명령 하달! (입력 차단 시작)");
                 ulong rootId = rootNode.GetInstanceId();
                 // Counted per intro, so the root stays blocked until the timer of its last intro ends.
                 _blockedRootIds[rootId] = _blockedRootIds.GetValueOrDefault(rootId) + 1;
@@ -98,7 +98,7 @@ namespace Mesugaki.Core
 
                 // 인트로 길이 + 여유를 둬서 완전히 끝난 뒤 입력 허용
                 float blockDuration = IntroDurationSeconds + 0.5f;
-                Godot.GD.Print($"[Mesugaki Mod] {blockDuration:F2}s 후 입력 허용 예정");
+                GD.Print($"[Mesugaki Mod] {blockDuration:F2}s 후 입력 허용 예정");
 
                 SceneTree tree = Engine.GetMainLoop() as SceneTree;
                 if (tree != null)
@@ -108,7 +108,7 @@ namespace Mesugaki.Core
                     {
                         if (--_blockedRootIds[rootId] > 0) return;
                         _blockedRootIds.Remove(rootId);
-                        Godot.GD.Print("[Mesugaki Mod] Intro 종료 딜레이 완료 — 입력 허용!");
+                        GD.Print("[Mesugaki Mod] Intro 종료 딜레이 완료 — 입력 허용!");
                     }));
                 }
             }
@@ -130,7 +130,7 @@ namespace Mesugaki.Core
                     // Intro 애니메이션 재생 중이면 모든 터치 입력 차단
                     if (_blockedRootIds.ContainsKey(parentRoot.GetInstanceId()))
                     {
-                        Godot.GD.Print("[Mesugaki Mod] Intro 재생 중 — 터치 입력 차단됨.");
+                        GD.Print("[Mesugaki Mod] Intro 재생 중 — 터치 입력 차단됨.");
                         return;
                     }
 
